@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Script.Serialization;
+
+
+
+// ************************************ Classes for serialization *********************************************************************
+public class m<T, T2>
+{
+    /// <summary>
+    /// The property names i and f become the JSON keys sent as params, so renaming them changes the
+    /// request.
+    /// </summary>
+    public T i { get; set; }
+    public T2 f { get; set; }
+    public m(T i, T2 f)
+    {
+        this.i = i;
+        this.f = f;
+    }
+
+}
+
+namespace WialonVes
+{
+    partial class WialonClass
+    {
+        // ********  получение шаблонов  ***********************************
+        public Units[] GetTemlpates()
+        {
+
+            List<Units> Ut = new List<Units>();
+            client.QueryString.Add("sid", eid);
+            client.QueryString.Add("svc", "core/search_item");
+            var params_ = new m<int, int>(resource, 0x2000);
+            client.QueryString.Add("params", js.Serialize(params_));
+            var res = client.UploadValues(url, client.QueryString);
+            // The shared client keeps its query string, so without clearing, sid, svc and params
+            // would be sent again on the next call.
+            client.QueryString.Clear();
+            var price_list = new JavaScriptSerializer().Deserialize<dynamic>(Encoding.UTF8.GetString(res));
+
+            foreach (var var in price_list["item"]["rep"].Values)
+                Ut.Add(new Units(var["id"], var["n"]));
+
+            return Ut.ToArray();
+        }
+
+
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+
+namespace WialonReport
+{
+	class Oblast
+	{
+        private string name;
+        private List<Filial> oth;
+        private Filial result;
+
+        /// <summary>
+        /// Each string in dir is XML text handed to Filial, not a file path.
+        /// </summary>
+        public Oblast(string[] dir,string name)
+        {
+            oth=new List<Filial>();
+            foreach (string path in dir)
+            {
+                oth.Add(new Filial(path));
+            }
+            // Summing starts from an empty Filial, whose zero days let the first filial's period
+            // carry over.
+            result = new Filial();
+            foreach (Filial f in oth)
+            {
+                result += f;
+            }
+            result.Name = name;
+            this.name = name;
+        }
+        public Filial Fil
+        {
+            get { return result; }
+        }
+        public string Name
+        {
+            get { return name; }
+        }
+        public Filial[] Filials
+        {
+            get { return oth.ToArray(); }
+        }
+	}
+}
