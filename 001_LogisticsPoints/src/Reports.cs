@@ -142,7 +142,7 @@ namespace LogisticsPoints
                 AddMinutes(-startDate.Value.Minute).AddSeconds(-startDate.Value.Second);
             endDate.Value = endDate.Value.AddHours(-endDate.Value.Hour).
                 AddMinutes(-endDate.Value.Minute).AddSeconds(-endDate.Value.Second-1).AddDays(1);
-            con.GetUnitReport(units[unitsList.SelectedIndex].Id, startDate.Value, endDate.Value);
+            reportGridView.DataSource = con.GetUnitReport(units[unitsList.SelectedIndex].Id, startDate.Value, endDate.Value);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace LogisticsPoints
 {
     internal partial class WialonClass
     {
-        private const string url = "https://hst-api.wialon.com/wialon/ajax.html";
+        private static readonly string url = (System.Environment.GetEnvironmentVariable("WIALON_HOST") ?? "https://hst-api.wialon.com") + "/wialon/ajax.html";
         public bool IsConnected { get; private set; }
         public string Host { get; private set; }
         private string eid;

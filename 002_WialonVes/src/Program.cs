@@ -7,7 +7,7 @@ namespace WialonVes
 {
     partial class WialonClass
     {
-        private const string url = "https://hst-api.wialon.com/wialon/ajax.html";
+        private static readonly string url = (System.Environment.GetEnvironmentVariable("WIALON_HOST") ?? "https://hst-api.wialon.com") + "/wialon/ajax.html";
         private string eid;
         WebClient client;
         System.Web.Script.Serialization.JavaScriptSerializer js;

@@ -10,17 +10,36 @@ using System.Web.Script.Serialization;
 public class m<T, T2>
 {
     /// <summary>
-    /// The property names i and f become the JSON keys sent as params, so renaming them changes the
-    /// request.
+    /// The property names id and flags become the JSON keys sent as params, so renaming them
+    /// changes the request.
     /// </summary>
-    public T i { get; set; }
-    public T2 f { get; set; }
-    public m(T i, T2 f)
+    public T id { get; set; }
+    public T2 flags { get; set; }
+    public m(T id, T2 flags)
     {
-        this.i = i;
-        this.f = f;
+        this.id = id;
+        this.flags = flags;
     }
 
+}
+
+public class Units
+{
+    public int Id { get; private set; }
+    public string Name { get; private set; }
+    public Units(int id, string name)
+    {
+        Id = id;
+        Name = name;
+    }
+}
+
+public class ConnectionException : System.Exception
+{
+    public ConnectionException(string reason, int error) : base(reason)
+    {
+        HResult = error;
+    }
 }
 
 namespace WialonVes

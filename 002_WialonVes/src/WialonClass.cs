@@ -65,8 +65,8 @@ namespace WialonVes
             client.QueryString.Add("svc", "token/update");
             dynamic tokenL = new
             {
-                operateAs = "delete",
-                itemId = to
+                action = "delete",
+                data = to
             };
             JavaScriptSerializer js = new JavaScriptSerializer();
             client.QueryString.Add("params", js.Serialize(tokenL));
@@ -96,8 +96,8 @@ namespace WialonVes
             client.QueryString.Add("svc", "token/update");
             dynamic tokenL = new
             {
-                operateAs = "delete",
-                itemId = to
+                action = "delete",
+                data = to
             };
             JavaScriptSerializer js = new JavaScriptSerializer();
             client.QueryString.Add("params", js.Serialize(tokenL));

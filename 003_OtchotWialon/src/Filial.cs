@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using System.Globalization;
+using WialonReport;
 
 namespace OtchotWialon
 {

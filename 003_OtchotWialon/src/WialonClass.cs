@@ -9,11 +9,12 @@ namespace OtchotWialon
 {
 	class WialonClass
 	{
+		private static readonly string host = Environment.GetEnvironmentVariable("WIALON_HOST") ?? "https://hst-api.wialon.com";
 		/// <summary>
 		/// Every request goes to this single endpoint; the service is chosen by the "svc" form
 		/// field and the session by "sid".
 		/// </summary>
-		private const string url = "https://hst-api.wialon.com/wialon/ajax.html";
+		private static readonly string url = host + "/wialon/ajax.html";
 		private int resource;
 		private string eid;
 		/// <summary>
@@ -37,7 +38,7 @@ namespace OtchotWialon
 		}
 		/// <summary>
 		/// On success the session id and the account's resource id are kept for later calls. On
-		/// failure a WialonException is thrown with the reply's "reason" and "error", and
+		/// failure a ConnectionException is thrown with the reply's "reason" and "error", and
 		/// IsConnected stays false.
 		/// </summary>
 		public void Connect(string token, string username)
@@ -64,7 +65,7 @@ namespace OtchotWialon
 				this.IsConnected = true;
 			}
 			else
-				throw new WialonException(head["reason"], head["error"]);
+				throw new ConnectionException(head["reason"], head["error"]);
 		}
 		/// <summary>
 		/// Static, with its own client and no session id. It can revoke a token without a connected
@@ -254,7 +255,7 @@ namespace OtchotWialon
 		public void AvlEvents()
 		{
 			this.client.QueryString.Add("sid", this.eid);
-			this.client.UploadValues("https://hst-api.wialon.com/avl_evts", this.client.QueryString);
+			this.client.UploadValues(WialonClass.host + "/avl_evts", this.client.QueryString);
 			this.client.QueryString.Clear();
 		}
 		/// <summary>
