@@ -94,7 +94,10 @@ namespace WialonServer
                     reply = Service(form["svc"], js.Deserialize<Dictionary<string, object>>(form["params"] ?? "{}"),
                         form["sid"], session, context.Request.RemoteEndPoint.Address.ToString());
                 else
+                {
+                    context.Response.StatusCode = 404;
                     reply = Error(404);
+                }
                 byte[] body = Encoding.UTF8.GetBytes(reply as string ?? js.Serialize(reply));
                 context.Response.ContentType = reply is string ? "text/xml; charset=utf-8" : "application/json; charset=utf-8";
                 context.Response.ContentLength64 = body.Length;

@@ -79,7 +79,7 @@ namespace OtchotWialon.Tests
         }
 
         [Fact]
-        public void WialonVes_client_connects_directly_and_through_a_proxy_and_deletes_the_token()
+        public void WialonVes_client_connects_directly_and_through_a_proxy()
         {
             WialonVes.WialonClass direct = new WialonVes.WialonClass(), proxied = new WialonVes.WialonClass();
             direct.Connect(Token, "operator");
@@ -89,10 +89,17 @@ namespace OtchotWialon.Tests
             Assert.Equal(2, proxied.GetTemlpates().Length);
             direct.Disconnect();
             Assert.False(direct.IsConnected);
-            Assert.False(WialonVes.WialonClass.DeleteToken("unknown"));
-            Assert.True(WialonVes.WialonClass.DeleteToken(Token, Host));
-            Assert.False(WialonVes.WialonClass.DeleteToken(Token));
-            Assert.Throws<ConnectionException>(() => direct.Connect(Token, "operator"));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WialonVes_DeleteToken_revokes_a_known_token_only(bool throughProxy)
+        {
+            Func<string, bool> delete = t => throughProxy ? WialonVes.WialonClass.DeleteToken(t, Host) : WialonVes.WialonClass.DeleteToken(t);
+            Assert.False(delete("unknown"));
+            Assert.True(delete(Token));
+            Assert.Throws<ConnectionException>(() => new WialonVes.WialonClass().Connect(Token, "operator"));
         }
 
         private static DataTable UnitReport(DateTime from, DateTime to)
