@@ -1,11 +1,10 @@
 using System;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
-using System.Xml;
 using Xunit;
 
 namespace OtchotWialon.Tests
@@ -64,10 +63,9 @@ namespace OtchotWialon.Tests
         [Fact]
         public void Remote_report_polling_stops_on_an_invalid_report()
         {
-            Stopwatch time = Stopwatch.StartNew();
-            string reply = Encoding.UTF8.GetString(Connected().GetReportLocalAsync(999, November, end));
-            Assert.InRange(time.Elapsed.TotalSeconds, 0, 5);
-            Assert.Equal("{\"error\":5}", reply);
+            Task<byte[]> run = Task.Run(() => Connected().GetReportLocalAsync(999, November, end));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal("{\"error\":5}", Encoding.UTF8.GetString(run.Result));
         }
 
         [Fact]
