@@ -13,6 +13,7 @@ namespace LogisticsPoints
         public Units[] GetTemlpates()
         {
             List<Units> list = new List<Units>();
+            client.QueryString.Clear();
             client.QueryString.Add("sid", eid);
             client.QueryString.Add("svc", "core/search_item");
             m<int, int> z1 = new m<int, int>(resource, 8192);
@@ -67,6 +68,7 @@ namespace LogisticsPoints
 
         private dynamic Request(string svc, object parameters)
         {
+            client.QueryString.Clear();
             client.QueryString.Add("sid", eid);
             client.QueryString.Add("svc", svc);
             client.QueryString.Add("params", js.Serialize(parameters));

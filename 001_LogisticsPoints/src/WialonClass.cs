@@ -31,6 +31,7 @@ namespace LogisticsPoints
         {
             try
             {
+                client.QueryString.Clear();
                 client.QueryString.Add("svc", "token/login");
                 var values = new
                 {

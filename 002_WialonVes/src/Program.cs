@@ -34,6 +34,7 @@ namespace WialonVes
         {
             try
             {
+                client.QueryString.Clear();
                 client.QueryString.Add("svc", "token/login");
                 var loginParams = new
                 {

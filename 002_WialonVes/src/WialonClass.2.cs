@@ -51,6 +51,7 @@ namespace WialonVes
         {
 
             List<Units> Ut = new List<Units>();
+            client.QueryString.Clear();
             client.QueryString.Add("sid", eid);
             client.QueryString.Add("svc", "core/search_item");
             var params_ = new m<int, int>(resource, 0x2000);

@@ -26,7 +26,8 @@ namespace WialonServer
         private readonly JavaScriptSerializer js = new JavaScriptSerializer();
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, object> account;
-        private readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
+        // Sessions outlive a listener, so a session opened before the server went down still works after.
+        private static readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         private string token;
 
         private class Session
@@ -91,8 +92,16 @@ namespace WialonServer
                 if (context.Request.Url.AbsolutePath == "/avl_evts")
                     reply = session == null ? Error(1) : new { tm = (long)(DateTime.UtcNow - epoch).TotalSeconds, events = new object[0] };
                 else if (context.Request.Url.AbsolutePath == "/wialon/ajax.html")
-                    reply = Service(form["svc"], js.Deserialize<Dictionary<string, object>>(form["params"] ?? "{}"),
-                        form["sid"], session, context.Request.RemoteEndPoint.Address.ToString());
+                    try
+                    {
+                        reply = Service(form["svc"], js.Deserialize<Dictionary<string, object>>(form["params"] ?? "{}"),
+                            form["sid"], session, context.Request.RemoteEndPoint.Address.ToString());
+                    }
+                    catch (ArgumentException)
+                    {
+                        // Params that are not one JSON object are invalid input.
+                        reply = Error(4);
+                    }
                 else
                 {
                     context.Response.StatusCode = 404;

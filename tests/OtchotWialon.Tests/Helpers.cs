@@ -26,7 +26,7 @@ namespace OtchotWialon.Tests
         private static readonly string dataFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "account.json");
         protected static readonly string Token;
         protected static readonly string Host;
-        private readonly WialonServer.Server server;
+        private WialonServer.Server server;
 
         static ServiceTest()
         {
@@ -41,8 +41,23 @@ namespace OtchotWialon.Tests
 
         protected ServiceTest()
         {
+            Start();
+        }
+
+        private void Start()
+        {
             server = new WialonServer.Server(port, dataFile);
             new Thread(server.Run) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// The request fails with a network error while the stand-in is down; it is up again after.
+        /// </summary>
+        protected void Offline(Action request)
+        {
+            server.Stop();
+            Assert.Throws<WebException>(request);
+            Start();
         }
 
         public void Dispose()

@@ -55,6 +55,28 @@ namespace OtchotWialon.Tests
         }
 
         [Fact]
+        public void Each_client_works_again_after_a_network_error()
+        {
+            OtchotWialon.WialonClass con = new OtchotWialon.WialonClass();
+            Offline(() => con.Connect(Token, "operator"));
+            con.Connect(Token, "operator");
+            Offline(() => con.GetGroups());
+            Assert.Equal(2, con.GetGroups().Length);
+            LogisticsPoints.WialonClass points = new LogisticsPoints.WialonClass();
+            Offline(() => points.Connect(Token, "operator"));
+            points.Connect(Token, "operator");
+            Offline(() => points.GetTemlpates());
+            Assert.Equal(2, points.GetTemlpates().Length);
+            WialonVes.WialonClass ves = new WialonVes.WialonClass();
+            Offline(() => ves.Connect(Token, "operator", Host));
+            ves.Connect(Token, "operator", Host);
+            Offline(() => ves.Connect(Token, "operator"));
+            ves.Connect(Token, "operator");
+            Offline(() => ves.GetTemlpates());
+            Assert.Equal(2, ves.GetTemlpates().Length);
+        }
+
+        [Fact]
         public void Remote_report_is_exported_only_after_status_4()
         {
             Assert.Equal("Филиал Южный", Branch(Connected().GetReportLocalAsync(202, November, end)).Data[0]);
