@@ -15,6 +15,7 @@ namespace WialonVes
                 this.proxy = new WebProxy(proxy);
                 client.Proxy = this.proxy;
 
+                client.QueryString.Clear();
                 client.QueryString.Add("svc", "token/login");
                 var tokenL = new
                 {
@@ -83,6 +84,10 @@ namespace WialonVes
             {
                 return false;
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         public static bool DeleteToken(string to, string proxy)
@@ -112,12 +117,17 @@ namespace WialonVes
             {
                 return false;
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         public void Disconnect()
         {
             if (IsConnected)
             {
+                client.QueryString.Clear();
                 client.QueryString.Add("svc", "core/logout");
                 // The session is identified by the eid saved at login.
                 client.QueryString.Add("sid", eid);

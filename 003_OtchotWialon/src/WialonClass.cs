@@ -19,8 +19,8 @@ namespace OtchotWialon
 		private string eid;
 		/// <summary>
 		/// One WebClient is shared by every call, and its QueryString is used as the form body.
-		/// Each method fills it, posts it, then clears it, so the next request starts empty and
-		/// carries no stale "svc" or "params".
+		/// Each method empties it, fills it, posts it, then clears it, so every request starts
+		/// empty and carries no stale "svc" or "params", even after one that failed.
 		/// </summary>
 		private WebClient client;
 		private JavaScriptSerializer json;
@@ -49,6 +49,7 @@ namespace OtchotWialon
 				url = username,
 				fl = 2,
 			};
+			this.client.QueryString.Clear();
 			this.client.QueryString.Add("svc", "token/login");
 			this.client.QueryString.Add("params", this.json.Serialize(data));
 			// The query collection is passed as the POST body, so these fields travel as
@@ -73,17 +74,20 @@ namespace OtchotWialon
 		/// </summary>
 		public static bool DeleteToken(string to)
 		{
-			WebClient client = new WebClient();
-			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-			var data = new
+			byte[] response;
+			using (WebClient client = new WebClient())
 			{
-				action = "delete",
-				data = to
-			};
-			client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-			client.QueryString.Add("svc", "token/update");
-			client.QueryString.Add("params", new JavaScriptSerializer().Serialize(data));
-			byte[] response = client.UploadValues(url, client.QueryString);
+				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+				var data = new
+				{
+					action = "delete",
+					data = to
+				};
+				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+				client.QueryString.Add("svc", "token/update");
+				client.QueryString.Add("params", new JavaScriptSerializer().Serialize(data));
+				response = client.UploadValues(url, client.QueryString);
+			}
 			dynamic head = new JavaScriptSerializer().Deserialize<Object>(Encoding.UTF8.GetString(response));
 			// Returns true only when the reply's error code is zero.
 			if (head["error"] == 0)
@@ -95,6 +99,7 @@ namespace OtchotWialon
 			// Logging out without a session is skipped, so calling this twice is harmless.
 			if (this.IsConnected)
 			{
+				this.client.QueryString.Clear();
 				this.client.QueryString.Add("svc", "core/logout");
 				this.client.QueryString.Add("sid", this.eid);
 				this.client.QueryString.Add("params", "{}");
@@ -115,6 +120,7 @@ namespace OtchotWialon
 				id = this.resource,
 				flags = 8192
 			};
+			this.client.QueryString.Clear();
 			this.client.QueryString.Add("sid", this.eid);
 			this.client.QueryString.Add("svc", "core/search_item");
 			this.client.QueryString.Add("params", this.json.Serialize(data));
@@ -146,6 +152,7 @@ namespace OtchotWialon
 				from = 0,
 				to = 0,
 			};
+			this.client.QueryString.Clear();
 			this.client.QueryString.Add("sid", this.eid);
 			this.client.QueryString.Add("svc", "core/search_items");
 			this.client.QueryString.Add("params", this.json.Serialize(data));
@@ -254,6 +261,7 @@ namespace OtchotWialon
 		/// </summary>
 		public void AvlEvents()
 		{
+			this.client.QueryString.Clear();
 			this.client.QueryString.Add("sid", this.eid);
 			this.client.UploadValues(WialonClass.host + "/avl_evts", this.client.QueryString);
 			this.client.QueryString.Clear();
@@ -270,6 +278,7 @@ namespace OtchotWialon
 			{
 				// The one-second wait comes before each request, including the first.
 				Thread.Sleep(1000);
+				this.client.QueryString.Clear();
 				this.client.QueryString.Add("sid", this.eid);
 				this.client.QueryString.Add("svc", "report/get_report_status");
 				this.client.QueryString.Add("params", "{}");
@@ -302,6 +311,7 @@ namespace OtchotWialon
 				flags = 16,
 				from = 0
 			};
+			this.client.QueryString.Clear();
 			this.client.QueryString.Add("sid", this.eid);
 			this.client.QueryString.Add("svc", "report/export_result");
 			this.client.QueryString.Add("params", this.json.Serialize(data));
@@ -314,6 +324,7 @@ namespace OtchotWialon
 		/// </summary>
 		private bool Cleanup()
 		{
+			this.client.QueryString.Clear();
 			this.client.QueryString.Add("sid", this.eid);
 			this.client.QueryString.Add("svc", "report/cleanup_result");
 			this.client.QueryString.Add("params", "{}");
