@@ -70,7 +70,9 @@ namespace OtchotWialon
             DirectoryInfo dirInfo = new DirectoryInfo(PathToFolder.SelectedPath);
             if (dirInfo.Exists && dirInfo.GetFiles().Length != 0)
             {
-                fil = new List<Filial>();
+                // Built apart and kept only once complete, so a run stopped with Cancel leaves the
+                // last result, which the grids still show, for the export.
+                List<Filial> fil = new List<Filial>();
                 FileInfo[] files = dirInfo.GetFiles();
                 filesBar.Visible = true;
                 filesBar.Value = 0;
@@ -134,6 +136,7 @@ namespace OtchotWialon
                 // The total goes last in fil, after every branch. The export relies on this,
                 // because it styles row fil.Count + i as the total row.
                 fil.Add(a);
+                this.fil = fil;
                 inLineGridView.Rows.Add(a.Data);
                 inLineGridView.Rows[inLineGridView.Rows.Count - 1].DefaultCellStyle.BackColor = Color.Yellow;
                 inLineGridView.Columns[6].DefaultCellStyle.BackColor = Color.LightCyan;

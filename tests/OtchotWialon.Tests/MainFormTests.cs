@@ -108,8 +108,9 @@ namespace OtchotWialon.Tests
         }
 
         [Fact]
-        public void Execute_asks_about_a_file_that_is_not_xml_and_goes_on_with_yes()
+        public void Execute_asks_about_a_file_that_is_not_xml_and_goes_on_with_yes_or_keeps_the_last_result_on_cancel()
         {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
             using (MainForm form = Ui.Shown())
             {
                 Ui.Import(form, Token, November, end);
@@ -118,7 +119,18 @@ namespace OtchotWialon.Tests
                 Ui.Click(form, "execBtn");
                 Assert.Equal("Предупреждение!", prompt.Check());
                 Assert.Equal(3, Ui.Get<DataGridView>(form, "inLineGridView").Rows.Count);
+                prompt = Dialog.Press(DialogResult.Cancel);
+                Ui.Click(form, "execBtn");
+                prompt.Check();
+                Ui.Get<SaveFileDialog>(form, "SaveExcelFile").FileName = file;
+                Dialog save = new Dialog(f => ((Button)f.AcceptButton).PerformClick());
+                Ui.Click(form, "toExcel");
+                save.Check();
             }
+            string[] lines = File.ReadAllLines(file);
+            File.Delete(file);
+            Assert.Equal(13, lines.Length);
+            Assert.StartsWith("Итого\t", lines[12]);
         }
 
         [Fact]
