@@ -84,7 +84,7 @@ namespace WialonReport
 
             this.username = username;
             this.webBrowser.Navigate(String.Format("https://hosting.wialon.com/login.html?lang=ru&client_id={0}\\{1}&access_type=-1&flags=1&user={2}",
-                Uri.EscapeUriString(Environment.MachineName), Uri.EscapeUriString(Environment.UserName), Uri.EscapeUriString(username)));
+                Uri.EscapeDataString(Environment.MachineName), Uri.EscapeDataString(Environment.UserName), Uri.EscapeDataString(username)));
 		}
         #region Свойства
 
