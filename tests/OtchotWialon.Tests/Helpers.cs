@@ -169,6 +169,21 @@ namespace OtchotWialon.Tests
             return importer;
         }
 
+        /// <summary>
+        /// «Экспорт в Excel» to the given file, accepted in the save dialog; gives the file's lines
+        /// and deletes it.
+        /// </summary>
+        public static string[] Export(MainForm form, string file)
+        {
+            Get<SaveFileDialog>(form, "SaveExcelFile").FileName = file;
+            Dialog save = new Dialog(f => ((Button)f.AcceptButton).PerformClick());
+            Click(form, "toExcel");
+            save.Check();
+            string[] lines = File.ReadAllLines(file);
+            File.Delete(file);
+            return lines;
+        }
+
         public static string[] Row(DataGridView grid, int index)
         {
             return grid.Rows[index].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value, CultureInfo.InvariantCulture)).ToArray();

@@ -110,7 +110,7 @@ namespace OtchotWialon.Tests
         [Fact]
         public void Execute_asks_about_a_file_that_is_not_xml_and_goes_on_with_yes_or_keeps_the_last_result_on_cancel()
         {
-            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
+            string[] lines;
             using (MainForm form = Ui.Shown())
             {
                 Ui.Import(form, Token, November, end);
@@ -122,13 +122,8 @@ namespace OtchotWialon.Tests
                 prompt = Dialog.Press(DialogResult.Cancel);
                 Ui.Click(form, "execBtn");
                 prompt.Check();
-                Ui.Get<SaveFileDialog>(form, "SaveExcelFile").FileName = file;
-                Dialog save = new Dialog(f => ((Button)f.AcceptButton).PerformClick());
-                Ui.Click(form, "toExcel");
-                save.Check();
+                lines = Ui.Export(form, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx"));
             }
-            string[] lines = File.ReadAllLines(file);
-            File.Delete(file);
             Assert.Equal(13, lines.Length);
             Assert.StartsWith("Итого\t", lines[12]);
         }
@@ -151,17 +146,13 @@ namespace OtchotWialon.Tests
         public void Export_writes_both_sheets_and_remembers_the_path()
         {
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
+            string[] lines;
             using (MainForm form = Ui.Shown())
             {
                 Ui.Import(form, Token, November, end);
                 Ui.Click(form, "execBtn");
-                Ui.Get<SaveFileDialog>(form, "SaveExcelFile").FileName = file;
-                Dialog save = new Dialog(f => ((Button)f.AcceptButton).PerformClick());
-                Ui.Click(form, "toExcel");
-                save.Check();
+                lines = Ui.Export(form, file);
             }
-            string[] lines = File.ReadAllLines(file);
-            File.Delete(file);
             Assert.Equal("Выход на линию", lines[0]);
             Assert.StartsWith("Филиал\t", lines[2]);
             Assert.Equal("Итого\t7\t1\t14\t40\t210\t0.19\t0.22", lines[5]);
