@@ -1,8 +1,8 @@
 // Stand-in for Excel's interop assembly (Microsoft.Office.Interop.Excel). Excel is a host program
-// and is not rebuilt: this keeps only the types and members that 003's MainForm calls. Each sheet
-// keeps its name and cell values; SaveAs writes every sheet of the workbook as plain text (the
-// sheet's name on a line, then its rows as tab-separated values). Formatting is accepted and kept
-// no further.
+// and is not rebuilt: this keeps only the types and members that OtchotWialon's MainForm calls.
+// Each sheet keeps its name and cell values; SaveAs writes every sheet of the workbook as plain
+// text (the sheet's name on a line, then its rows as tab-separated values). Formatting is accepted
+// and kept no further.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -37,7 +37,7 @@ namespace LogisticsPoints
         /// </summary>
         public DataTable GetUnitReport(int unitId, DateTime startTime, DateTime endTime)
         {
-            // Seconds since the Unix epoch, counted as 003's WialonClass counts them.
+            // Seconds since the Unix epoch, counted as OtchotWialon's WialonClass counts them.
             DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             var exec = new
             {
