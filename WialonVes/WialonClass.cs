@@ -1,142 +1,73 @@
-using System.Text;
+using System.IO.Ports;
+using System.Windows.Forms;
 using System.Net;
-using System.Web.Script.Serialization;
-
-
+using Microsoft.Win32;
 
 namespace WialonVes
 {
     partial class WialonClass
     {
-        public void Connect(string token, string username, string proxy)
+        private static readonly string url = (System.Environment.GetEnvironmentVariable("WIALON_HOST") ?? "https://hst-api.wialon.com") + "/wialon/ajax.html";
+        private string eid;
+        WebClient client;
+        System.Web.Script.Serialization.JavaScriptSerializer js;
+        private int userId;
+        private int resource;
+        private WebProxy proxy;
+
+        public WialonClass()
+        {
+            js = new System.Web.Script.Serialization.JavaScriptSerializer();
+            client = new WebClient();
+
+            // This setting is process-wide and applies to every web request in the application.
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+
+            client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+            this.IsConnected = false;
+        }
+
+        public int Rid { get { return resource; } }
+        public bool IsConnected { get; private set; }
+        public string Host { get; private set; }
+        public void Connect(string token, string username)
         {
             try
             {
-                this.proxy = new WebProxy(proxy);
-                client.Proxy = this.proxy;
-
                 client.QueryString.Clear();
                 client.QueryString.Add("svc", "token/login");
-                var tokenL = new
+                var loginParams = new
                 {
                     token = token,
-                    fn = username,
-                    flags = 2
+                    user = username,
+                    pid = 2
                 };
-                client.QueryString.Add("params", js.Serialize(tokenL));
-                byte[] responseBytes = client.UploadValues(url, client.QueryString);
-                // The client is shared across calls, so its entries are cleared here. Otherwise
-                // the next request would still carry this login's svc and params.
+                client.QueryString.Add("params", js.Serialize(loginParams));
+                // The QueryString collection is posted as the form body, so svc and params go
+                // form-encoded, as the Content-Type header declares.
+                var response = client.UploadValues(url, client.QueryString);
+                // Emptied after the upload so a later request on this shared client does not
+                // resend the login parameters.
                 client.QueryString.Clear();
-
-                dynamic data = js.Deserialize<object>(Encoding.UTF8.GetString(responseBytes));
-
-                // Deserialize<object> yields a dictionary. A login counts as successful only when
-                // the reply holds an "eid", which becomes the session id.
-                if (data.ContainsKey("eid"))
+                var result = js.Deserialize<dynamic>(System.Text.Encoding.UTF8.GetString(response));
+                // Only a successful login carries eid; otherwise the reason and error code go into
+                // ConnectionException.
+                if (result.ContainsKey("eid"))
                 {
-                    Host = data["host"];
-                    eid = data["eid"];
-                    userId = data["user"]["id"];
-                    resource = data["user"]["bact"];
-
-                    IsConnected = true;
+                    this.Host = result["host"];
+                    this.eid = result["eid"];
+                    this.userId = result["user"]["id"];
+                    this.resource = result["user"]["bact"];
+                    this.IsConnected = true;
                 }
                 else
                 {
-                    // Without an "eid", the reply's reason and error code go to the caller as a
-                    // ConnectionException.
-                    throw new ConnectionException(data["reason"], data["error"]);
+                    throw new ConnectionException(result["reason"], result["error"]);
                 }
             }
             catch (WebException e)
             {
                 throw e;
-            }
-            
-        }
-
-        public static bool DeleteToken(string to)
-        {
-            WebClient client = new WebClient();
-            // This sets TLS 1.2 for the whole process, not just this client.
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-
-            client.QueryString.Add("svc", "token/update");
-            dynamic tokenL = new
-            {
-                action = "delete",
-                data = to
-            };
-            JavaScriptSerializer js = new JavaScriptSerializer();
-            client.QueryString.Add("params", js.Serialize(tokenL));
-            try
-            {
-                byte[] responseBytes = client.UploadValues(url, client.QueryString);
-                dynamic data = js.Deserialize<object>(Encoding.UTF8.GetString(responseBytes));
-                // Only error code 0 counts as deleted. Any other code, network error or unexpected
-                // reply returns false.
-                if (data["error"] == 0) return true;
-                return false;
-            }
-            catch
-            {
-                return false;
-            }
-            finally
-            {
-                client.Dispose();
-            }
-        }
-
-        public static bool DeleteToken(string to, string proxy)
-        {
-            WebClient client = new WebClient();
-            WebProxy prox = new WebProxy(proxy);
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            client.Proxy = prox;
-            client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-
-            client.QueryString.Add("svc", "token/update");
-            dynamic tokenL = new
-            {
-                action = "delete",
-                data = to
-            };
-            JavaScriptSerializer js = new JavaScriptSerializer();
-            client.QueryString.Add("params", js.Serialize(tokenL));
-            try
-            {
-                byte[] responseBytes = client.UploadValues(url, client.QueryString);
-                dynamic data = js.Deserialize<object>(Encoding.UTF8.GetString(responseBytes));
-                if (data["error"] == 0) return true;
-                return false;
-            }
-            catch
-            {
-                return false;
-            }
-            finally
-            {
-                client.Dispose();
-            }
-        }
-
-        public void Disconnect()
-        {
-            if (IsConnected)
-            {
-                client.QueryString.Clear();
-                client.QueryString.Add("svc", "core/logout");
-                // The session is identified by the eid saved at login.
-                client.QueryString.Add("sid", eid);
-                client.QueryString.Add("params", "{}");
-                client.UploadValues(url, client.QueryString);
-                // Cleared so later requests on the shared client do not send this sid.
-                client.QueryString.Clear();
-
-                IsConnected = false;
             }
         }
     }
