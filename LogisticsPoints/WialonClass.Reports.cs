@@ -16,8 +16,8 @@ namespace LogisticsPoints
             client.QueryString.Clear();
             client.QueryString.Add("sid", eid);
             client.QueryString.Add("svc", "core/search_item");
-            m<int, int> z1 = new m<int, int>(resource, 8192);
-            client.QueryString.Add("params", js.Serialize(z1));
+            SearchItemParams<int, int> itemParams = new SearchItemParams<int, int>(resource, 8192);
+            client.QueryString.Add("params", js.Serialize(itemParams));
             byte[] byteRes = client.UploadValues(url, client.QueryString);
             // The shared client keeps its query string between calls, so clearing here stops these
             // parameters leaking into the next request.

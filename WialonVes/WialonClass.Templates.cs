@@ -7,7 +7,7 @@ using System.Web.Script.Serialization;
 
 
 // ************************************ Classes for serialization *********************************************************************
-public class m<T, T2>
+public class SearchItemParams<T, T2>
 {
     /// <summary>
     /// The property names id and flags become the JSON keys sent as params, so renaming them
@@ -15,7 +15,7 @@ public class m<T, T2>
     /// </summary>
     public T id { get; set; }
     public T2 flags { get; set; }
-    public m(T id, T2 flags)
+    public SearchItemParams(T id, T2 flags)
     {
         this.id = id;
         this.flags = flags;
@@ -54,7 +54,7 @@ namespace WialonVes
             client.QueryString.Clear();
             client.QueryString.Add("sid", eid);
             client.QueryString.Add("svc", "core/search_item");
-            var params_ = new m<int, int>(resource, 0x2000);
+            var params_ = new SearchItemParams<int, int>(resource, 0x2000);
             client.QueryString.Add("params", js.Serialize(params_));
             var res = client.UploadValues(url, client.QueryString);
             // The shared client keeps its query string, so without clearing, sid, svc and params
