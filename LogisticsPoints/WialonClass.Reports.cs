@@ -26,8 +26,8 @@ namespace LogisticsPoints
             var json = new JavaScriptSerializer().Deserialize<dynamic>(result);
             // Indexing a missing "item" or "rep" key throws, so a response without templates fails
             // here instead of returning an empty array.
-            foreach (var un in json["item"]["rep"].Values)
-                list.Add(new Units(un["id"], un["n"]));
+            foreach (var template in json["item"]["rep"].Values)
+                list.Add(new Units(template["id"], template["n"]));
             return list.ToArray();    
         }
 

@@ -17,13 +17,13 @@ namespace WialonVes
 
                 client.QueryString.Clear();
                 client.QueryString.Add("svc", "token/login");
-                var tokenL = new
+                var loginParams = new
                 {
                     token = token,
                     fn = username,
                     flags = 2
                 };
-                client.QueryString.Add("params", js.Serialize(tokenL));
+                client.QueryString.Add("params", js.Serialize(loginParams));
                 byte[] responseBytes = client.UploadValues(url, client.QueryString);
                 // The client is shared across calls, so its entries are cleared here. Otherwise
                 // the next request would still carry this login's svc and params.
@@ -64,13 +64,13 @@ namespace WialonVes
             client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
 
             client.QueryString.Add("svc", "token/update");
-            dynamic tokenL = new
+            var updateParams = new
             {
                 action = "delete",
                 data = to
             };
             JavaScriptSerializer js = new JavaScriptSerializer();
-            client.QueryString.Add("params", js.Serialize(tokenL));
+            client.QueryString.Add("params", js.Serialize(updateParams));
             try
             {
                 byte[] responseBytes = client.UploadValues(url, client.QueryString);
@@ -99,13 +99,13 @@ namespace WialonVes
             client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
 
             client.QueryString.Add("svc", "token/update");
-            dynamic tokenL = new
+            var updateParams = new
             {
                 action = "delete",
                 data = to
             };
             JavaScriptSerializer js = new JavaScriptSerializer();
-            client.QueryString.Add("params", js.Serialize(tokenL));
+            client.QueryString.Add("params", js.Serialize(updateParams));
             try
             {
                 byte[] responseBytes = client.UploadValues(url, client.QueryString);

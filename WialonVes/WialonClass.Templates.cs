@@ -50,7 +50,7 @@ namespace WialonVes
         public Units[] GetTemlpates()
         {
 
-            List<Units> Ut = new List<Units>();
+            List<Units> templates = new List<Units>();
             client.QueryString.Clear();
             client.QueryString.Add("sid", eid);
             client.QueryString.Add("svc", "core/search_item");
@@ -60,12 +60,12 @@ namespace WialonVes
             // The shared client keeps its query string, so without clearing, sid, svc and params
             // would be sent again on the next call.
             client.QueryString.Clear();
-            var price_list = new JavaScriptSerializer().Deserialize<dynamic>(Encoding.UTF8.GetString(res));
+            var reply = new JavaScriptSerializer().Deserialize<dynamic>(Encoding.UTF8.GetString(res));
 
-            foreach (var var in price_list["item"]["rep"].Values)
-                Ut.Add(new Units(var["id"], var["n"]));
+            foreach (var template in reply["item"]["rep"].Values)
+                templates.Add(new Units(template["id"], template["n"]));
 
-            return Ut.ToArray();
+            return templates.ToArray();
         }
 
 
