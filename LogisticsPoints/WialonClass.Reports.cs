@@ -10,7 +10,7 @@ namespace LogisticsPoints
 {
     partial class WialonClass
     {
-        public Units[] GetTemlpates()
+        public Units[] GetTemplates()
         {
             List<Units> list = new List<Units>();
             client.QueryString.Clear();

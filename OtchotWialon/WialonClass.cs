@@ -112,7 +112,7 @@ namespace OtchotWialon
 		/// Lists the report templates stored on the account's resource as (id, name) pairs. The
 		/// reply's "rep" entry is a dictionary, so its Values are enumerated.
 		/// </summary>
-		public Units[] GetTemlpates()
+		public Units[] GetTemplates()
 		{
 			var result = new List<Units>();
 			var data = new

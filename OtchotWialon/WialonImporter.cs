@@ -219,7 +219,7 @@ namespace OtchotWialon
             // The first entry stands for the template built into WialonClass.GetReportLocal.
             templatesList.Items.Clear();
             templatesList.Items.Add(new Units(0, "Встроенный шаблон"));
-            templatesList.Items.AddRange(con.GetTemlpates());
+            templatesList.Items.AddRange(con.GetTemplates());
             templatesList.SelectedIndex = 0;
             loadBtn.Enabled = true;
         }

@@ -47,7 +47,7 @@ namespace WialonVes
     partial class WialonClass
     {
         // ********  получение шаблонов  ***********************************
-        public Units[] GetTemlpates()
+        public Units[] GetTemplates()
         {
 
             List<Units> templates = new List<Units>();

@@ -37,7 +37,7 @@ namespace OtchotWialon.Tests
             Assert.True(con.IsConnected);
             Units[] groups = con.GetGroups();
             Assert.Equal(new[] { "Филиал Северный", "Филиал Южный" }, groups.Select(g => g.Name));
-            Assert.Equal(new[] { "Наряд", "Наряд за месяц" }, con.GetTemlpates().Select(t => t.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Наряд", "Наряд за месяц" }, con.GetTemplates().Select(t => t.Name).OrderBy(n => n));
             Assert.Equal(new object[] { "Филиал Южный", 4, 0, 0.0, 26, 120, 0.22, 0.22 }, Branch(con.GetReportLocal(groups[1].Id, November, end)).Data);
             con.AvlEvents();
             Assert.Equal(new object[] { "Филиал Северный", 3, 1, 33.0, 14, 90, 0.16, 0.23 }, Branch(con.GetReport("1", groups[0].Id, November, end)).Data);
@@ -65,15 +65,15 @@ namespace OtchotWialon.Tests
             LogisticsPoints.WialonClass points = new LogisticsPoints.WialonClass();
             Offline(() => points.Connect(Token, "operator"));
             points.Connect(Token, "operator");
-            Offline(() => points.GetTemlpates());
-            Assert.Equal(2, points.GetTemlpates().Length);
+            Offline(() => points.GetTemplates());
+            Assert.Equal(2, points.GetTemplates().Length);
             WialonVes.WialonClass ves = new WialonVes.WialonClass();
             Offline(() => ves.Connect(Token, "operator", Host));
             ves.Connect(Token, "operator", Host);
             Offline(() => ves.Connect(Token, "operator"));
             ves.Connect(Token, "operator");
-            Offline(() => ves.GetTemlpates());
-            Assert.Equal(2, ves.GetTemlpates().Length);
+            Offline(() => ves.GetTemplates());
+            Assert.Equal(2, ves.GetTemplates().Length);
         }
 
         [Fact]
@@ -106,7 +106,7 @@ namespace OtchotWialon.Tests
             proxied.Connect(Token, "operator", Host);
             Assert.True(direct.IsConnected && proxied.IsConnected);
             Assert.Equal(100, proxied.Rid);
-            Assert.Equal(2, proxied.GetTemlpates().Length);
+            Assert.Equal(2, proxied.GetTemplates().Length);
             direct.Disconnect();
             Assert.False(direct.IsConnected);
         }
@@ -126,7 +126,7 @@ namespace OtchotWialon.Tests
         {
             LogisticsPoints.WialonClass con = new LogisticsPoints.WialonClass();
             con.Connect(Token, "operator");
-            Assert.Equal(2, con.GetTemlpates().Length);
+            Assert.Equal(2, con.GetTemplates().Length);
             using (LogisticsPoints.Reports reports = new LogisticsPoints.Reports(new[] { new Units(304, "В 204 КМ") }, con))
             {
                 reports.Show();
