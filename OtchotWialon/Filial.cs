@@ -42,42 +42,42 @@ namespace OtchotWialon
             XmlElement xRoot = xDoc.DocumentElement;
             try
             {
-                XmlNode date = xRoot.ChildNodes[0];
-                XmlNode dl = xRoot.ChildNodes[1].ChildNodes[0];
-                XmlNode ig = xRoot.ChildNodes[1].ChildNodes[1];
-                nameFil = date.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value;
-                startDate = Convert.ToDateTime(date.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value);
-                endDate = Convert.ToDateTime(date.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value);
+                XmlNode header = xRoot.ChildNodes[0];
+                XmlNode trips = xRoot.ChildNodes[1].ChildNodes[0];
+                XmlNode types = xRoot.ChildNodes[1].ChildNodes[1];
+                nameFil = header.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value;
+                startDate = Convert.ToDateTime(header.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value);
+                endDate = Convert.ToDateTime(header.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value);
                 // Both ends of the period count, so a report from the 1st to the 31st gives 31
                 // days.
                 days = endDate.Subtract(startDate).Days + 1;
                 transport = new List<Avto>();
-                List<string> tmp = new List<string>();
+                List<string> shops = new List<string>();
                 // Rows in the second table whose type column holds this marker name the shop vans.
                 // Their names are matched against the first table's vehicle names below.
-                foreach (XmlNode ign in ig)
+                foreach (XmlNode row in types)
                 {
-                    if (ign.Name == "row" && ign.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value == "АВТОМАГАЗИН")
-                        tmp.Add(ign.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value);
+                    if (row.Name == "row" && row.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value == "АВТОМАГАЗИН")
+                        shops.Add(row.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value);
                 }
-                foreach (XmlNode dln in dl)
+                foreach (XmlNode row in trips)
                 {
-                    if (dln.Name == "row")
+                    if (row.Name == "row")
                     {
                         Avto avt = new Avto();
-                        avt.name = dln.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value;
-                        foreach (string tmp2 in tmp)
-                            if (tmp2 == avt.name)
+                        avt.name = row.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value;
+                        foreach (string shop in shops)
+                            if (shop == avt.name)
                                 avt.avtoMagazin = true;
 
                         // A vehicle with zero driving time keeps countDays at 0, so Init counts it
                         // as inactive, and its on-route time is never read.
-                        if (double.Parse(dln.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value,CultureInfo.InvariantCulture) != 0)
+                        if (double.Parse(row.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value,CultureInfo.InvariantCulture) != 0)
                         {
-                            avt.time = double.Parse(dln.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value, CultureInfo.InvariantCulture);
-                            avt.timeInLine = double.Parse(dln.ChildNodes.Item(3).Attributes.GetNamedItem("txt").Value, CultureInfo.InvariantCulture);
+                            avt.time = double.Parse(row.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value, CultureInfo.InvariantCulture);
+                            avt.timeInLine = double.Parse(row.ChildNodes.Item(3).Attributes.GetNamedItem("txt").Value, CultureInfo.InvariantCulture);
                             // Each child node of column 4 is one active day for the vehicle.
-                            avt.countDays = dln.ChildNodes[4].ChildNodes.Count;
+                            avt.countDays = row.ChildNodes[4].ChildNodes.Count;
                         }
                         transport.Add(avt);
                     }
@@ -93,7 +93,7 @@ namespace OtchotWialon
         {
             countav = transport.Count;
             countDays = 0;
-            int ac = 0;
+            int active = 0;
             countwoavt = 0;
             activewoavt = 0;
             time = 0;
@@ -104,7 +104,7 @@ namespace OtchotWialon
                 // left out of the time figures and of countwoavt.
                 if (avt.countDays != 0)
                 {
-                    ac++;
+                    active++;
                     countDays += avt.countDays;
                     if (!avt.avtoMagazin)
                     {
@@ -116,7 +116,7 @@ namespace OtchotWialon
                 if (!avt.avtoMagazin)
                     countwoavt++;
             }
-            inactive = countav - ac;
+            inactive = countav - active;
         }
         void Raschot()
         {

@@ -37,12 +37,12 @@ namespace WialonReport
         /// <summary>
         /// Конструкьоп через XML.
         /// </summary>
-        /// <param name="path">Текст XML.</param>
-        public Filial(string path)
+        /// <param name="xml">Текст XML.</param>
+        public Filial(string xml)
         {
             // LoadXML must run first, because Init derives every count from the transport list it
             // fills.
-            LoadXML(path);
+            LoadXML(xml);
             Init();
         }
         /// <summary>
@@ -74,31 +74,31 @@ namespace WialonReport
             // activewoavt and both hour totals.
             countav = transport.Count;
             countDays = 0;
-            int u = 0;
+            int active = 0;
             countwoavt = 0;
             activewoavt = 0;
             time = 0;
             timeInLine = 0;
-            foreach (Avto a in transport)
+            foreach (Avto avt in transport)
             {
-                if (a.countDays != 0)
+                if (avt.countDays != 0)
                 {
-                    u++;
-                    countDays += a.countDays;
-                    if (!a.avtoMagazin)
+                    active++;
+                    countDays += avt.countDays;
+                    if (!avt.avtoMagazin)
                     {
                         activewoavt++;
-                        time += a.time;
-                        timeInLine += a.timeInLine;
+                        time += avt.time;
+                        timeInLine += avt.timeInLine;
                     }
                 }
-                if (!a.avtoMagazin)
+                if (!avt.avtoMagazin)
                     countwoavt++;
 
             }
             // A vehicle is inactive when it has zero days in use; for example 20 vehicles with 17
             // in use give inactive = 3.
-            inactive = countav - u;
+            inactive = countav - active;
         }
         /// <summary>
         /// Метод расчета таблицы №1.
@@ -150,15 +150,15 @@ namespace WialonReport
         /// <summary>
         /// Метод загрузки информации из XML.
         /// </summary>
-        /// <param name="path">Текст XML.</param>
-        private void LoadXML(string path)
+        /// <param name="xml">Текст XML.</param>
+        private void LoadXML(string xml)
         {
 
-            System.Xml.XmlDocument xRoot = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
             // The argument is XML text, not a file path; malformed XML throws here, outside the
             // try.
-            xRoot.LoadXml(path);
-            System.Xml.XmlElement xRoot1 = xRoot.DocumentElement;
+            xDoc.LoadXml(xml);
+            System.Xml.XmlElement xRoot = xDoc.DocumentElement;
             // Any failure below, such as a missing node or an unparsable value, is rethrown as a
             // plain Exception.
             try
@@ -166,56 +166,56 @@ namespace WialonReport
 
                 // Expected layout: the first child holds name, start and end date in "txt"
                 // attributes; the second holds the trip table, then the vehicle list.
-                XmlNode xnode1 = xRoot1.ChildNodes[0];
-                XmlNode xnode2 = xRoot1.ChildNodes[1].ChildNodes[0];
-                XmlNode xnode3 = xRoot1.ChildNodes[1].ChildNodes[1];
-                nameFil = xnode1.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value;
+                XmlNode header = xRoot.ChildNodes[0];
+                XmlNode trips = xRoot.ChildNodes[1].ChildNodes[0];
+                XmlNode types = xRoot.ChildNodes[1].ChildNodes[1];
+                nameFil = header.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value;
                 // Convert.ToDateTime parses with the current culture, unlike the numbers below.
-                startDate = Convert.ToDateTime(xnode1.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value);
-                endDate = Convert.ToDateTime(xnode1.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value);
+                startDate = Convert.ToDateTime(header.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value);
+                endDate = Convert.ToDateTime(header.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value);
                 // Both ends count, so the 1st to the 31st gives 31 days.
                 days = endDate.Subtract(startDate).Days + 1;
                 transport = new List<Avto>();
-                List<string> lst = new List<string>();
+                List<string> shops = new List<string>();
                 // Mobile shop names must be collected before trip rows are read, because each trip
                 // row is marked by matching its name against this list.
-                if (xnode3 != null)
+                if (types != null)
                 {
-                    foreach (XmlNode xnod in xnode3)
+                    foreach (XmlNode row in types)
                     {
-                        if (xnod.Name == "row")
+                        if (row.Name == "row")
                         {
-                            if (xnod.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value == "АВТОМАГАЗИН")
-                                lst.Add(xnod.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value);
+                            if (row.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value == "АВТОМАГАЗИН")
+                                shops.Add(row.ChildNodes.Item(0).Attributes.GetNamedItem("txt").Value);
                         }
                     }
                 }
-                if (xnode2 != null)
-                    foreach (XmlNode xnod in xnode2)
+                if (trips != null)
+                    foreach (XmlNode row in trips)
                     {
-                        if (xnod.Name == "row")
+                        if (row.Name == "row")
                         {
-                            Avto f = new Avto();
-                            f.name = xnod.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value;
-                            foreach (string r in lst)
+                            Avto avt = new Avto();
+                            avt.name = row.ChildNodes.Item(1).Attributes.GetNamedItem("txt").Value;
+                            foreach (string shop in shops)
                             {
-                                if (r == f.name)
-                                    f.avtoMagazin = true;
+                                if (shop == avt.name)
+                                    avt.avtoMagazin = true;
                             }
                             // Numbers use the invariant culture, so a dot decimal parses under any
                             // system locale. Rows with zero in column 2 are still added, with
                             // time, line time and days left at their Avto defaults.
-                            if (Double.Parse(xnod.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value,
+                            if (Double.Parse(row.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value,
                                 CultureInfo.InvariantCulture) != 0)
                             {
-                                f.time = Double.Parse(xnod.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value,
+                                avt.time = Double.Parse(row.ChildNodes.Item(2).Attributes.GetNamedItem("txt").Value,
                                     CultureInfo.InvariantCulture);
-                                f.timeInLine = Double.Parse(xnod.ChildNodes.Item(3).Attributes.GetNamedItem("txt").Value,
+                                avt.timeInLine = Double.Parse(row.ChildNodes.Item(3).Attributes.GetNamedItem("txt").Value,
                                     CultureInfo.InvariantCulture);
                                 // Days in use is the number of child nodes in column 4.
-                                f.countDays = xnod.ChildNodes[4].ChildNodes.Count;
+                                avt.countDays = row.ChildNodes[4].ChildNodes.Count;
                             }
-                            transport.Add(f);
+                            transport.Add(avt);
                         }
                     }
             }

@@ -9,14 +9,14 @@ namespace WialonReport
         private Filial result;
 
         /// <summary>
-        /// Each string in dir is XML text handed to Filial, not a file path.
+        /// Each string in reports is XML text handed to Filial, not a file path.
         /// </summary>
-        public Oblast(string[] dir,string name)
+        public Oblast(string[] reports,string name)
         {
             oth=new List<Filial>();
-            foreach (string path in dir)
+            foreach (string report in reports)
             {
-                oth.Add(new Filial(path));
+                oth.Add(new Filial(report));
             }
             // Summing starts from an empty Filial, whose zero days let the first filial's period
             // carry over.
