@@ -17,7 +17,7 @@ namespace OtchotWialon
         private bool loadfr;
 
         Microsoft.Office.Interop.Excel.Application xls;
-        Filial a;
+        Filial total;
         List<Filial> fil;
 
         public MainForm()
@@ -117,38 +117,38 @@ namespace OtchotWialon
 
                 // The sum starts from a fresh Filial and adds each branch with Filial's +
                 // operator.
-                a = new Filial();
+                total = new Filial();
                 inLineGridView.Rows.Clear();
                 inNariadGridView.Rows.Clear();
                 foreach (var f in fil)
                 {
-                    a += f;
+                    total += f;
                     inLineGridView.Rows.Add(f.Data);
                     inNariadGridView.Rows.Add(f.Data1);
                 }
                 // The name is set after summing so that the total row carries this label.
-                a.Name = "Итого";
+                total.Name = "Итого";
 
-                dayCountU.Text = a.Day.ToString();
-                sdate.Text = a.Sdate;
-                edate.Text = a.Edate;
+                dayCountU.Text = total.Day.ToString();
+                sdate.Text = total.Sdate;
+                edate.Text = total.Edate;
 
                 // The total goes last in fil, after every branch. The export relies on this,
                 // because it styles row fil.Count + i as the total row.
-                fil.Add(a);
+                fil.Add(total);
                 this.fil = fil;
-                inLineGridView.Rows.Add(a.Data);
+                inLineGridView.Rows.Add(total.Data);
                 inLineGridView.Rows[inLineGridView.Rows.Count - 1].DefaultCellStyle.BackColor = Color.Yellow;
                 inLineGridView.Columns[6].DefaultCellStyle.BackColor = Color.LightCyan;
 
-                inNariadGridView.Rows.Add(a.Data1);
+                inNariadGridView.Rows.Add(total.Data1);
                 // Both grids get one row per entry of fil, so the row count of inLineGridView also
                 // points at the last row here.
                 inNariadGridView.Rows[inLineGridView.Rows.Count - 1].DefaultCellStyle.BackColor = Color.Yellow;
                 // These captions include the day count of the summed period, so they change with
                 // every run.
-                Column15.HeaderText = "Среднее время нахождения на линии на 1 автомобиль за " + a.Day + " дней, часов";
-                Column17.HeaderText = "Среднее время нахождения в движении 1 автомобиля за " + a.Day + " дней, часов";
+                Column15.HeaderText = "Среднее время нахождения на линии на 1 автомобиль за " + total.Day + " дней, часов";
+                Column17.HeaderText = "Среднее время нахождения в движении 1 автомобиля за " + total.Day + " дней, часов";
                 toExcel.Enabled = true;
                 statusLbl.Text = "Обработка завершена";
                 filesBar.Visible = false;
@@ -217,14 +217,14 @@ namespace OtchotWialon
                     Microsoft.Office.Interop.Excel.Worksheet WBsheet = (Microsoft.Office.Interop.Excel.Worksheet)wb.ActiveSheet;
                     WBsheet.Name = "Выход на линию";
                     WBsheet.Cells[1, 1] = String.Format("Анализ отдельных показателей эффективности использования транспорта организациями потребительской кооперации за период с {0} по {1}",
-                        a.Sdate, a.Edate);
+                        total.Sdate, total.Edate);
                     Microsoft.Office.Interop.Excel.Range rng;
-                    rng = (Microsoft.Office.Interop.Excel.Range)WBsheet.get_Range("A1:H1", Type.Missing);
+                    rng = WBsheet.get_Range("A1:H1", Type.Missing);
                     rng.Merge(Type.Missing);
                     rng.Font.Size = 18;
                     rng.Font.Bold = true;
 
-                    rng = (Microsoft.Office.Interop.Excel.Range)WBsheet.get_Range("A:H", Type.Missing);
+                    rng = WBsheet.get_Range("A:H", Type.Missing);
                     rng.WrapText = true;
                     rng.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
                     rng.VerticalAlignment = Microsoft.Office.Interop.Excel.XlVAlign.xlVAlignCenter;
@@ -271,13 +271,13 @@ namespace OtchotWialon
                     WBsheet = (Microsoft.Office.Interop.Excel.Worksheet)wb.ActiveSheet;
                     WBsheet.Name = "В наряде";
                     WBsheet.Cells[1, 1] = String.Format("Анализ отдельных показателей эффективности использования транспорта организациями потребительской кооперации (без учета автомагазинов) за период с {0} по {1}",
-                        a.Sdate, a.Edate);
+                        total.Sdate, total.Edate);
                     rng = WBsheet.get_Range("A1:J1", Type.Missing);
                     rng.Merge(Type.Missing);
                     rng.Font.Size = 18;
                     rng.Font.Bold = true;
 
-                    rng = (Microsoft.Office.Interop.Excel.Range)WBsheet.get_Range("A:J", Type.Missing);
+                    rng = WBsheet.get_Range("A:J", Type.Missing);
                     rng.WrapText = true;
                     rng.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
                     rng.VerticalAlignment = Microsoft.Office.Interop.Excel.XlVAlign.xlVAlignCenter;
@@ -299,9 +299,9 @@ namespace OtchotWialon
 
                     WBsheet.Cells[2, 7] = "Среднее время нахождения на линии на 1 автомобиль";
                     WBsheet.Cells[2, 9] = "Среднее время нахождения в движении 1 автомобиля";
-                    WBsheet.Cells[3, 7] = string.Format("за {0} дней, часов", a.Day);
+                    WBsheet.Cells[3, 7] = string.Format("за {0} дней, часов", total.Day);
                     WBsheet.Cells[3, 8] = "в среднем в день, часов";
-                    WBsheet.Cells[3, 9] = string.Format("за {0} дней, часов", a.Day); ;
+                    WBsheet.Cells[3, 9] = string.Format("за {0} дней, часов", total.Day);
                     WBsheet.Cells[3, 10] = "в среднем в день, часов";
                     WBsheet.Range["A2:J2"].RowHeight = 35;
                     WBsheet.Range["A3:J3"].RowHeight = 54;
