@@ -5,7 +5,7 @@ using System.Globalization;
 namespace LogisticsPoints
 {
     /// <summary>
-    /// Delivery point; Test is always Time plus Offset minutes, kept in step by both setters and
+    /// Delivery point; TimeOfs is always Time plus Offset minutes, kept in step by both setters and
     /// all constructors.
     /// </summary>
     class Points
@@ -45,7 +45,7 @@ namespace LogisticsPoints
             }
         }
 
-        public DateTime Test
+        public DateTime TimeOfs
         {
             get { return timeOfs; }
         }

@@ -104,7 +104,7 @@ namespace OtchotWialon.Tests
         {
             DateTime time = new DateTime(2026, 11, 2, 9, 0, 0);
             Points fromText = new Points("Склад", time, "55.75, 37.61", "01:00:00");
-            Assert.Equal(new object[] { 55.75, 37.61, 300, 10, time.AddMinutes(10) }, new object[] { fromText.Sh, fromText.Dl, fromText.Radius, fromText.Offset, fromText.Test });
+            Assert.Equal(new object[] { 55.75, 37.61, 300, 10, time.AddMinutes(10) }, new object[] { fromText.Sh, fromText.Dl, fromText.Radius, fromText.Offset, fromText.TimeOfs });
             Points fromStrings = new Points("Магазин", time, "09:15", "15", "55.1", "37.2", "200");
             Assert.Equal(new object[] { "Магазин", time.ToShortTimeString(), time.AddMinutes(15).ToShortTimeString(), 15, "55.1", "37.2", 200 }, fromStrings.Data());
         }
@@ -127,15 +127,15 @@ namespace OtchotWialon.Tests
         }
 
         [Fact]
-        public void Points_test_time_follows_whichever_of_time_and_offset_is_set_last()
+        public void Points_offset_time_follows_whichever_of_time_and_offset_is_set_last()
         {
             DateTime time = new DateTime(2026, 11, 2, 9, 0, 0);
             Points point = new Points();
             point.Time = time;
             point.Offset = 30;
-            Assert.Equal(time.AddMinutes(30), point.Test);
+            Assert.Equal(time.AddMinutes(30), point.TimeOfs);
             point.Time = time.AddHours(2);
-            Assert.Equal(time.AddHours(2).AddMinutes(30), point.Test);
+            Assert.Equal(time.AddHours(2).AddMinutes(30), point.TimeOfs);
         }
 
         [Fact]
